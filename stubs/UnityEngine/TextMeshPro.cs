@@ -65,13 +65,8 @@ namespace TMPro
         public Texture spriteSheet;
         public List<TMP_SpriteGlyph> spriteGlyphTable = new List<TMP_SpriteGlyph>();
         public List<TMP_SpriteCharacter> spriteCharacterTable = new List<TMP_SpriteCharacter>();
-        internal readonly Dictionary<string, int> byName = new Dictionary<string, int>();
-
-        public void UpdateLookupTables()
-        {
-            byName.Clear();
-            for (int i = 0; i < spriteCharacterTable.Count; i++) byName[spriteCharacterTable[i].name ?? ""] = i;
-        }
+        // The tables are looked up as text is drawn, and nothing draws here.
+        public void UpdateLookupTables() { }
     }
 
     // The sprite assets that a <sprite="name"> tag can name.
