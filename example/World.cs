@@ -12,6 +12,7 @@ public sealed class World
     public readonly Dictionary<string, ItemDrop> Items = new Dictionary<string, ItemDrop>();
     // What the example hovers, in order.
     public readonly List<GameObject> Hovered = new List<GameObject>();
+    private static readonly string[] Trophies = { "Eikthyr trophy", "Elder trophy", "Bonemass trophy", "Moder trophy", "Yagluth trophy", "Queen trophy" };
     public readonly GameObject Altar, StandAltar, Stand, Door, Turret, Generator, Lox, Rock, Tree, Shrine;
 
     public World()
@@ -26,7 +27,7 @@ public sealed class World
         foreach (string name in new[] { "Deer trophy", "Dragon egg", "Swamp key", "Wood bolt", "Bone bolt", "Iron bolt",
                                         "Bone fragments", "Lox saddle", "Black core" })
             Item(name, ItemDrop.ItemData.ItemType.Material, 0, default);
-        foreach (string name in new[] { "Eikthyr trophy", "Elder trophy", "Bonemass trophy", "Moder trophy", "Yagluth trophy", "Queen trophy" })
+        foreach (string name in Trophies)
             Item(name, ItemDrop.ItemData.ItemType.Trophy, 0, default);
         Item("Antler pickaxe", ItemDrop.ItemData.ItemType.Tool, 1, new HitData.DamageTypes { m_pickaxe = 20 });
         Item("Bronze pickaxe", ItemDrop.ItemData.ItemType.Tool, 2, new HitData.DamageTypes { m_pickaxe = 30 });
@@ -61,7 +62,7 @@ public sealed class World
         }
 
         var stand = Piece<ItemStand>("Sacrificial stone", 200);
-        foreach (string name in new[] { "Eikthyr trophy", "Elder trophy", "Bonemass trophy", "Moder trophy", "Yagluth trophy", "Queen trophy" })
+        foreach (string name in Trophies)
             stand.m_supportedItems.Add(Items[name]);
         stand.m_unsupportedItems.Add(Items["Queen trophy"]);
         Stand = stand.gameObject;
