@@ -16,12 +16,20 @@ static class Loaded
 
     static Loaded()
     {
-        var was = Console.Out;
+        World world = null;
+        Log = Console(() => world = new World());
+        World = world;
+    }
+
+    // What the run writes to the console.
+    public static string Console(Action run)
+    {
+        var was = System.Console.Out;
         var log = new StringWriter();
-        Console.SetOut(log);
-        try { World = new World(); }
-        finally { Console.SetOut(was); }
-        Log = log.ToString();
+        System.Console.SetOut(log);
+        try { run(); }
+        finally { System.Console.SetOut(was); }
+        return log.ToString();
     }
 
     // The hover text with one setting changed, in the same frame, then the setting put back.
@@ -138,14 +146,10 @@ public class Jobs
     [Fact]
     public void ModComponent_ItemFieldsAreRead_AndDebugLogSaysWhich()
     {
-        var was = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        string text;
-        try { text = Loaded.With(Plugin.DebugLog, true, W.Shrine); }
-        finally { Console.SetOut(was); }
+        string text = null;
+        string log = Loaded.Console(() => text = Loaded.With(Plugin.DebugLog, true, W.Shrine));
         Assert.EndsWith("> Black core ×3 (you have 0)", text);
-        Assert.Contains("mod object RuneShrine (Example): m_runeItem x m_runeAmount", log.ToString());
+        Assert.Contains("mod object RuneShrine (Example): m_runeItem x m_runeAmount", log);
     }
 
     [Fact]
