@@ -41,28 +41,28 @@ namespace Requisite
                CustomDrawer = Stepper,
             };
 
-            Enabled = Config.Bind("General", "Enabled", true, D("Show the items objects take under the hover text.", "Показывать под подсказкой наведения, какой предмет нужен объекту."));
-            ShowHave = Config.Bind("General", "ShowHave", true, D("Add how many the player has: (you have 1).", "Дописывать, сколько есть у игрока: (у вас 1)."));
-            ShowIcons = Config.Bind("General", "ShowIcons", true, D("The item's icon before its name.", "Иконка предмета перед названием."));
-            IconSize = Config.Bind("General", "IconSize", 1.25f, D("Icon height, in the height of the text's capital letters.", "Высота иконки в высотах заглавных букв текста.", new AcceptableValueRange<float>(0.8f, 1.6f)));
-            MaxItems = Config.Bind("General", "MaxItems", 4, D("When an object takes one of several items (ballista ammo, shield generator fuel): how many lines at most; the ones the player has come first.",
+            Enabled = Config.Bind("General", "Enabled", true, Describe("Show the items objects take under the hover text.", "Показывать под подсказкой наведения, какой предмет нужен объекту."));
+            ShowHave = Config.Bind("General", "ShowHave", true, Describe("Add how many the player has: (you have 1).", "Дописывать, сколько есть у игрока: (у вас 1)."));
+            ShowIcons = Config.Bind("General", "ShowIcons", true, Describe("The item's icon before its name.", "Иконка предмета перед названием."));
+            IconSize = Config.Bind("General", "IconSize", 1.25f, Describe("Icon height, in the height of the text's capital letters.", "Высота иконки в высотах заглавных букв текста.", new AcceptableValueRange<float>(0.8f, 1.6f)));
+            MaxItems = Config.Bind("General", "MaxItems", 4, Describe("When an object takes one of several items (ballista ammo, shield generator fuel): how many lines at most; the ones the player has come first.",
                 "Когда объекту подходит любой из нескольких предметов (снаряды баллисты, топливо щита): сколько строк самое большее; сначала те, что есть у игрока.",
                 new AcceptableValueRange<int>(1, 10)));
 
-            Altars = Config.Bind("Objects", "Altars", true, D("Summoning altars: the boss item and how many (Eikthyr: deer trophies), and altars with stands (what is still missing, stands filled).",
+            Altars = Config.Bind("Objects", "Altars", true, Describe("Summoning altars: the boss item and how many (Eikthyr: deer trophies), and altars with stands (what is still missing, stands filled).",
                 "Алтари призыва: предмет и сколько (Эйктюр: трофеи оленя), и алтари с подставками (чего не хватает, сколько подставок заполнено)."));
-            Stands = Config.Bind("Objects", "ItemStands", true, D("Empty stands that take only certain items: sacrificial stones (boss trophies), altar stands.",
+            Stands = Config.Bind("Objects", "ItemStands", true, Describe("Empty stands that take only certain items: sacrificial stones (boss trophies), altar stands.",
                 "Пустые подставки, которые принимают только определённые предметы: жертвенные камни (трофеи боссов), подставки алтарей."));
-            Doors = Config.Bind("Objects", "Doors", true, D("Locked doors: the key (crypt key, sealbreaker...).", "Запертые двери: ключ (ключ от склепа, печать...)."));
-            FuelAndAmmo = Config.Bind("Objects", "FuelAndAmmo", true, D("Shield generator fuel, ballista and turret ammo (with ammo in: only that kind).",
+            Doors = Config.Bind("Objects", "Doors", true, Describe("Locked doors: the key (crypt key, sealbreaker...).", "Запертые двери: ключ (ключ от склепа, печать...)."));
+            FuelAndAmmo = Config.Bind("Objects", "FuelAndAmmo", true, Describe("Shield generator fuel, ballista and turret ammo (with ammo in: only that kind).",
                 "Топливо щитового генератора, снаряды баллисты и турелей (если заряжено - только этот вид)."));
-            Saddles = Config.Bind("Objects", "Saddles", true, D("Tamed animals that can be ridden and have no saddle on: the saddle.",
+            Saddles = Config.Bind("Objects", "Saddles", true, Describe("Tamed animals that can be ridden and have no saddle on: the saddle.",
                 "Приручённые звери, на которых можно ездить, без седла: седло."));
-            OtherMods = Config.Bind("Objects", "OtherMods", true, D("Other mods' objects (custom bosses' altars, locked gates...): the item fields of their components.",
+            OtherMods = Config.Bind("Objects", "OtherMods", true, Describe("Other mods' objects (custom bosses' altars, locked gates...): the item fields of their components.",
                 "Объекты других модов (алтари кастомных боссов, запертые ворота...): поля предметов их компонентов."));
-            Tools = Config.Bind("Objects", "ToolTier", ToolHint.WhenTooWeak, D("Rocks, ores, trees, stumps: the tool tier they need. WhenTooWeak: only when your best tool cannot break it. Always: always. Off: never.",
+            Tools = Config.Bind("Objects", "ToolTier", ToolHint.WhenTooWeak, Describe("Rocks, ores, trees, stumps: the tool tier they need. WhenTooWeak: only when your best tool cannot break it. Always: always. Off: never.",
                 "Камни, руда, деревья, пни: какой уровень инструмента нужен. WhenTooWeak: только когда лучший ваш инструмент его не берёт. Always: всегда. Off: никогда.", null, attribs));
-            DebugLog = Config.Bind("General", "DebugLog", false, D("More details in the log (which fields of other mods' objects are read).",
+            DebugLog = Config.Bind("General", "DebugLog", false, Describe("More details in the log (which fields of other mods' objects are read).",
                 "Подробности в журнал (какие поля объектов других модов читаются)."));
 
             // Fires for any entry in this config file, so every change bumps Hint.Version.
@@ -74,7 +74,7 @@ namespace Requisite
         }
 
         // English [NL] Russian, for the reader of the settings file
-        static ConfigDescription D(string en, string ru, AcceptableValueBase values = null, object tags = null)
+        static ConfigDescription Describe(string en, string ru, AcceptableValueBase values = null, object tags = null)
             => new ConfigDescription(en + "\n" + ru, values, tags == null ? Array.Empty<object>() : new[] { tags });
 
         static GUIStyle centred;

@@ -176,14 +176,14 @@ namespace Requisite
             // only when positive and neither immune nor ignored: blunt 10 against immune blunt,
             // plus slash 5, gives 5.
             return Math.Max(0f, d.m_damage)
-                + T(d.m_blunt, mods.m_blunt) + T(d.m_slash, mods.m_slash)
-                + T(d.m_pierce, mods.m_pierce) + T(d.m_chop, mods.m_chop)
-                + T(d.m_pickaxe, mods.m_pickaxe) + T(d.m_fire, mods.m_fire)
-                + T(d.m_frost, mods.m_frost) + T(d.m_lightning, mods.m_lightning)
-                + T(d.m_poison, mods.m_poison) + T(d.m_spirit, mods.m_spirit);
+                + Typed(d.m_blunt, mods.m_blunt) + Typed(d.m_slash, mods.m_slash)
+                + Typed(d.m_pierce, mods.m_pierce) + Typed(d.m_chop, mods.m_chop)
+                + Typed(d.m_pickaxe, mods.m_pickaxe) + Typed(d.m_fire, mods.m_fire)
+                + Typed(d.m_frost, mods.m_frost) + Typed(d.m_lightning, mods.m_lightning)
+                + Typed(d.m_poison, mods.m_poison) + Typed(d.m_spirit, mods.m_spirit);
         }
 
-        private static float T(float damage, HitData.DamageModifier m)
+        private static float Typed(float damage, HitData.DamageModifier m)
         {
             // Resistance and weakness leave the value unscaled. Callers only ask whether anything
             // gets through and what fraction of the total that is.
@@ -431,7 +431,7 @@ namespace Requisite
             // A type whose own name says it takes something (an altar, a door, a
             // turret) makes every item field not named as a product a demand.
             // Otherwise only the fields that *say* they take something are.
-            bool pattern = HasAny(Words(type.Name), Objects);
+            bool typeTakes = HasAny(Words(type.Name), Objects);
             var plan = new List<Plan>();
             foreach (FieldInfo item in items)
             {
@@ -439,7 +439,7 @@ namespace Requisite
                 // Given words veto first, even on a type whose name claims it takes things.
                 // m_dropKey splits to ["drop","key"] and is skipped.
                 if (HasAny(words, Given)) continue;
-                if (!HasAny(words, TakenWords) && !pattern) continue;
+                if (!HasAny(words, TakenWords) && !typeTakes) continue;
                 ItemField(item.FieldType, out bool list);
                 plan.Add(new Plan { Field = item, List = list,
                                     Source = type.Name + "." + item.Name });
@@ -651,19 +651,19 @@ namespace Requisite
                     if (look.Have != null)
                     {
                         var held = new List<Need>();
-                        var short_ = new List<Need>();
+                        var rest = new List<Need>();
                         // A stable split: held items first, then the rest, each group keeping its
                         // order.
-                        foreach (Need n in shown) (look.Have(n.Name) > 0 ? held : short_).Add(n);
+                        foreach (Need n in shown) (look.Have(n.Name) > 0 ? held : rest).Add(n);
                         shown = held;
-                        shown.AddRange(short_);
+                        shown.AddRange(rest);
                     }
                     // A MaxItems below 1 still shows one item. Six items with MaxItems 4 show four
                     // and "... and 2 more".
-                    int shown_n = Math.Min(shown.Count, Math.Max(1, look.MaxItems));
-                    for (int i = 0; i < shown_n; i++) { sb.Append('\n'); ItemText(sb, shown[i], look); }
-                    if (shown.Count > shown_n)
-                        sb.Append('\n').Append(look.Word("requisite_more", new[] { (shown.Count - shown_n).ToString() }));
+                    int listed = Math.Min(shown.Count, Math.Max(1, look.MaxItems));
+                    for (int i = 0; i < listed; i++) { sb.Append('\n'); ItemText(sb, shown[i], look); }
+                    if (shown.Count > listed)
+                        sb.Append('\n').Append(look.Word("requisite_more", new[] { (shown.Count - listed).ToString() }));
                 }
 
                 // Total is set only for asks from stands. With no items to list, the stands count
