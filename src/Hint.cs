@@ -19,13 +19,13 @@ namespace Requisite
         private static string suffix;
         private static string lastIn, lastOut;
 
-        private static UnityEngine.GameObject lastBare;
+        private static GameObject lastBare;
         private static float nextBare;
         private static string bareText = "";
         private static readonly List<Ask> asks = new List<Ask>();
 
         // Reused component buckets.
-        private static readonly List<UnityEngine.MonoBehaviour> behaviours = new List<UnityEngine.MonoBehaviour>();
+        private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly HashSet<object> owners = new HashSet<object>();
         private static readonly List<ItemStand> stands = new List<ItemStand>();
         private static readonly List<bool> filled = new List<bool>();
@@ -182,7 +182,7 @@ namespace Requisite
             foreach (var d in callback.GetInvocationList())
             {
                 var target = d.Target as Component;
-                if (target == null || target == (Component)null || !owners.Add(target)) continue;
+                if (target == null || !owners.Add(target)) continue;
                 var sg = target as ShieldGenerator;
                 if (sg != null) { if (Plugin.FuelAndAmmo.Value) Add(Rules.Fuel(sg, sg.GetFuel())); }
                 else if (Plugin.OtherMods.Value && IsModType(target.GetType())) AddMod(target);
@@ -196,7 +196,7 @@ namespace Requisite
             c.GetComponents(behaviours);
             foreach (var b in behaviours)
             {
-                if (b == null || b == (Component)c) continue;
+                if (b == null || b == c) continue;
                 if (!(b is Hoverable) && !(b is Interactable)) continue;
                 if (IsModType(b.GetType())) AddMod(b);
             }
@@ -267,7 +267,7 @@ namespace Requisite
             look.Item = name => Localization.instance.Localize(name);
             look.Icon = Icons.Tag;
             look.Have = Plugin.ShowHave.Value && inventory != null
-                            ? (Func<string, int>)(name => inventory.CountItems(name))
+                            ? name => inventory.CountItems(name)
                             : null;
             look.MaxItems = Plugin.MaxItems.Value;
             return look;
@@ -352,10 +352,8 @@ namespace Requisite
             var s = item?.m_shared;
             if (s == null) return hits;
 
-            var attack = s.m_attack;
-            var secondary = s.m_secondaryAttack;
-            var own = attack?.m_attackProjectile;
-            var alt = secondary?.m_attackProjectile;
+            var own = s.m_attack?.m_attackProjectile;
+            var alt = s.m_secondaryAttack?.m_attackProjectile;
 
             // The AoE of a thrown weapon is on the projectile.
             Rules.OwnHit(s, own != null || alt != null, hits);

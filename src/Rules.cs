@@ -465,9 +465,8 @@ namespace Requisite
             // m_fuelItem gives the stem ["fuel"], so m_fuelAmount (["fuel","amount"]) is its named
             // count. A field called just m_item has an empty stem and can only get a promised
             // count.
-            List<string> item_words = Words(FieldName(item));
             var stem = new List<string>();                    // the item's own name
-            foreach (string w in item_words)
+            foreach (string w in Words(FieldName(item)))
                 if (w != "item" && w != "items" && w != "prefab" && w != "prefabs" && w != "drop")
                     stem.Add(w);
 
