@@ -153,8 +153,6 @@ namespace Requisite
             return AnyOf(Kind.Ammo, wanted, 1);
         }
 
-        // ----------------------------------------------------------------- mods
-
         /// A tamed animal that can wear a saddle, but has none on, asks for one.
         internal static Ask Saddle(Tameable tameable, bool tamed, bool haveSaddle)
         {
